@@ -1,0 +1,41 @@
+using System.Threading.Tasks;
+using Zalvotia.Ics.Roller.Records.Etos;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.Extensions.Logging;
+using Volo.Abp.DependencyInjection;
+using Volo.Abp.EventBus.Distributed;
+
+namespace Zalvotia.Ics.Roller.EventHandlers;
+
+public class RollerWorkOrderRecordEtoDistributedEventHandler : IDistributedEventHandler<RollerWorkOrderRecordEto>,
+    ITransientDependency
+{
+    private readonly IHubContext<RollerHub> _hubContext;
+    private readonly ILogger<RollerWorkOrderRecordEtoDistributedEventHandler> _logger;
+
+    public RollerWorkOrderRecordEtoDistributedEventHandler(IHubContext<RollerHub> hubContext,
+        ILogger<RollerWorkOrderRecordEtoDistributedEventHandler> logger)
+    {
+        _hubContext = hubContext;
+        _logger = logger;
+    }
+
+    public Task HandleEventAsync(RollerWorkOrderRecordEto eventData)
+    {
+        var item = eventData;
+        //超过5秒的记录不推送
+        if (item.ServerTime.AddSeconds(5) <= System.DateTime.Now)
+        {
+            return Task.CompletedTask;
+        }
+        else
+        {
+            //向当前工单组推送工单日志新的车轮信息
+            _hubContext.Clients.Group(item.WorkOrderId.ToString()).SendAsync("ReceiveRollerWorkOrderRecord", item);
+
+            //向当前Rfid-Imei 组推送采集到的RFID车轮信息
+            _hubContext.Clients.Group(item.DeviceNo).SendAsync("ReceiveRollerRecord", item);
+        }
+        return Task.CompletedTask;
+    }
+}
