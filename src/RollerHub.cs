@@ -49,6 +49,10 @@ public class RollerHub : AbpHub
     /// <returns></returns>
     public Task Heartbeat(string imei)
     {
+        if (CurrentUser.Id.HasValue)
+        {
+            _stateManagement.Heartbeat(CurrentUser.Id.Value);
+        }
         return Task.CompletedTask;
     }
 
@@ -62,21 +66,28 @@ public class RollerHub : AbpHub
         //2、后台缓存当前连接订阅了哪些IMEI在哪个连接
         var connectionId = Context.ConnectionId;
         await ClearConnectionImeisAsync(connectionId);
+        var caller = Clients.Caller;
         foreach (var imei in imeis)
         {
             //加入Imei群组
             await Groups.AddToGroupAsync(connectionId, imei);
+            _eventBus.Sub(imei, connectionId, data => caller.SendAsync("ReceiveRollerRecord", data));
         }
 
         _dicConnectionImeis.AddOrUpdate(connectionId, imeis, (k, oldVal) => { return imeis; });
+        if (CurrentUser.Id.HasValue)
+        {
+            _stateManagement.Register(CurrentUser.Id.Value, imeis);
+        }
     }
 
     /// <summary>
     /// 取消订阅指定Imei的程序事件
     /// </summary>
-    public Task UnRegister()
+    public async Task UnRegister()
     {
-        return Task.CompletedTask;
+        await ClearConnectionImeisAsync(Context.ConnectionId);
+        _dicConnectionImeis.TryRemove(Context.ConnectionId, out _);
     }
 
     /// <summary>
@@ -103,6 +114,7 @@ public class RollerHub : AbpHub
     /// <returns></returns>
     private async Task ClearConnectionImeisAsync(string connectionId)
     {
+        _eventBus.UnSub(connectionId);
         if (_dicConnectionImeis.TryGetValue(connectionId, out string[] imeis))
         {
             foreach (var imei in imeis)
@@ -112,6 +124,10 @@ public class RollerHub : AbpHub
             }
         }
     }
+
+    private readonly RealTimeEventBus _eventBus = new();
+
+    private readonly SignalRStateManagement _stateManagement = new();
 
     private static ConcurrentDictionary<string, string> _dicConnectionIdGroupName = new();
     

@@ -1,6 +1,5 @@
 using Zalvotia.Ics.Roller.Records;
 using Zalvotia.Ics.Roller.Records.Dtos;
-using Zalvotia.Ics.Roller.Rollers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using System;
