@@ -12,7 +12,7 @@ namespace Zalvotia.Ics.Roller
     /// </summary>
     public class RealTimeEventBus
     {
-        static ConcurrentDictionary<string, Dictionary<string, Action<List<CreateUpdateRollerRecordDto>>>> _cache = new ConcurrentDictionary<string, Dictionary<string, Action<List<CreateUpdateRollerRecordDto>>>>();
+        static ConcurrentDictionary<string, ConcurrentDictionary<string, Action<List<CreateUpdateRollerRecordDto>>>> _cache = new ConcurrentDictionary<string, ConcurrentDictionary<string, Action<List<CreateUpdateRollerRecordDto>>>>();
 
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Zalvotia.Ics.Roller
                 if (item.Value.ContainsKey(connectionId))
                 {
                     try { 
-                        item.Value.Remove(connectionId);
+                        item.Value.TryRemove(connectionId, out _);
                     }catch
                     {
 
@@ -42,11 +42,11 @@ namespace Zalvotia.Ics.Roller
         /// <param name="connectionId"></param>
         public void Sub(string imei, string connectionId, Action<List<CreateUpdateRollerRecordDto>> callback)
         {
-            var item = _cache.GetOrAdd(imei, new Dictionary<string, Action<List<CreateUpdateRollerRecordDto>>>());
+            var item = _cache.GetOrAdd(imei, new ConcurrentDictionary<string, Action<List<CreateUpdateRollerRecordDto>>>());
             if (!item.ContainsKey(connectionId))
             {
                 try {
-                    item.Add(connectionId, callback);
+                    item.TryAdd(connectionId, callback);
                 }
                 catch
                 {
@@ -70,7 +70,7 @@ namespace Zalvotia.Ics.Roller
                     {
                         try
                         {
-                            item.Remove(a.Key);
+                            item.TryRemove(a.Key, out _);
                             continue;
                         }
                         catch

@@ -31,11 +31,11 @@ public class RollerWorkOrderRecordEtoDistributedEventHandler : IDistributedEvent
         else
         {
             //向当前工单组推送工单日志新的车轮信息
-            _hubContext.Clients.Group(item.WorkOrderId.ToString()).SendAsync("ReceiveRollerWorkOrderRecord", item);
+            var workOrderSend = _hubContext.Clients.Group(item.WorkOrderId.ToString()).SendAsync("ReceiveRollerWorkOrderRecord", item);
 
             //向当前Rfid-Imei 组推送采集到的RFID车轮信息
-            _hubContext.Clients.Group(item.DeviceNo).SendAsync("ReceiveRollerRecord", item);
+            var deviceSend = _hubContext.Clients.Group(item.DeviceNo).SendAsync("ReceiveRollerRecord", item);
+            return Task.WhenAll(workOrderSend, deviceSend);
         }
-        return Task.CompletedTask;
     }
 }
