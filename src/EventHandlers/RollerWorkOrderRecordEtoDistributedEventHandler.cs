@@ -22,19 +22,18 @@ public class RollerWorkOrderRecordEtoDistributedEventHandler : IDistributedEvent
 
     public Task HandleEventAsync(RollerWorkOrderRecordEto eventData)
     {
-        var item = eventData;
         //超过5秒的记录不推送
-        if (item.ServerTime.AddSeconds(5) <= System.DateTime.Now)
+        if (eventData.ServerTime.AddSeconds(5) <= System.DateTime.Now)
         {
             return Task.CompletedTask;
         }
         else
         {
             //向当前工单组推送工单日志新的车轮信息
-            var workOrderSend = _hubContext.Clients.Group(item.WorkOrderId.ToString()).SendAsync("ReceiveRollerWorkOrderRecord", item);
+            var workOrderSend = _hubContext.Clients.Group(eventData.WorkOrderId.ToString()).SendAsync("ReceiveRollerWorkOrderRecord", eventData);
 
             //向当前Rfid-Imei 组推送采集到的RFID车轮信息
-            var deviceSend = _hubContext.Clients.Group(item.DeviceNo).SendAsync("ReceiveRollerRecord", item);
+            var deviceSend = _hubContext.Clients.Group(eventData.DeviceNo).SendAsync("ReceiveRollerRecord", eventData);
             return Task.WhenAll(workOrderSend, deviceSend);
         }
     }
