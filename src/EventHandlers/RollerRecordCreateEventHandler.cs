@@ -31,10 +31,10 @@ namespace Zalvotia.Ics.Roller.EventHandlers
                 if (eventData.Data[0].RecordTime.AddSeconds(5) > DateTime.Now)
                 {
                     _logger.LogInformation("RollerRecordCreateEventHandler {0}", eventData.Data.Count);
-                    CreateUpdateRollerRecordDto data0 = eventData.Data.First();
+                    CreateUpdateRollerRecordDto firstRecord = eventData.Data.First();
                     //推送消息
-                    _eventBus.Pub(data0.DeviceNo, eventData.Data);
-                    _logger.LogInformation("_eventBus.Pub {0}", data0.DeviceNo);
+                    _eventBus.Pub(firstRecord.DeviceNo, eventData.Data);
+                    _logger.LogInformation("_eventBus.Pub {0}", firstRecord.DeviceNo);
                 }
             }
             return Task.CompletedTask;
